@@ -1,0 +1,14 @@
+using System;
+
+namespace SolriNor
+{
+    [Serializable]
+   public class ConfigVerifyHolder
+    {
+        public string LastConfigPath;
+
+       public ConfigVerifyHolder()
+       {
+       }
+    }
+}
