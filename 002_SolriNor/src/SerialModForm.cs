@@ -6,14 +6,10 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using GenericSaveForm;
-using NamaDriver;
 using MSCPLComms;
-using PatchLib;
 using System.IO;
 using DAQLib;
 using System.Diagnostics;
-using TCP_Comms;
-using SerialRemotingLib;
 using UtilLib;
 
 

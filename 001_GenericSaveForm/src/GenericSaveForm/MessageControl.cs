@@ -396,15 +396,12 @@ namespace GenericSaveForm
                 {
                     _NotEmpyEvent.WaitOne();
                     lock(_locker_0)
-                    while (Q_in.Count > 0)
+                    // Items are dequeued only while a handler is subscribed; with none, they
+                    // wait in the queue until the next one arrives.
+                    while (Q_in.Count > 0 && _QueNotEmpyEvent != null)
                     {
-                        // Items are dequeued only while a handler is subscribed; with none, the
-                        // loop spins on the same item without removing it.
-                        if (_QueNotEmpyEvent != null)
-                        {
-                            mess = Q_in.Dequeue();
-                            _QueNotEmpyEvent(mess);
-                        }
+                        mess = Q_in.Dequeue();
+                        _QueNotEmpyEvent(mess);
                     }
                 }
                 catch
