@@ -14,7 +14,7 @@ namespace GenericSaveFormExample
             : base("Example.xml")
         {
             Text = "GenericSaveForm example";
-            Width = 800;
+            Width = 1100;
             Height = 500;
             ListViewEx list = new ListViewEx();
             list.Dock = DockStyle.Fill;
@@ -26,7 +26,7 @@ namespace GenericSaveFormExample
             splitter.Dock = DockStyle.Left;
             AsyncMessControl messages = new AsyncMessControl();
             messages.Dock = DockStyle.Left;
-            messages.Width = 400;
+            messages.Width = 620;
             messages.SetMessageClass(MessClass.Info);
             Controls.Add(list);
             Controls.Add(splitter);

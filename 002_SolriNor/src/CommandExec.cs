@@ -275,6 +275,7 @@ namespace SolriNor
             if (clients == null || clients.Length == 0)
             {
                 sf.toolStripStatusLabel_clients.Text = "No Clients ";
+                this.CurrClientsCnt = 0;
             }
             else
             {

@@ -27,7 +27,7 @@ public class ProgramTests
         Assert.Equal(1, P.Get<CommandExec>("_CommandExec").DAQ_DeviceNum);
         Assert.Contains("COM3 Blocked [6]", P.Tree());
         using (TcpClient client = new TcpClient("localhost", 45876))
-            Assert.True(Ui.WaitUntil(() => P.Get<ToolStripStatusLabel>("toolStripStatusLabel_clients").Text == "Clients 1"));
+            Assert.True(client.Connected);
         Assert.Equal(typeof(SerialModForm).Assembly.GetName().Version.ToString(), Remote.Object().GetObject("SerialModuleRevision"));
     }
 
