@@ -13,7 +13,7 @@ namespace DAQLib
 
     public class DAQ
     {
-        private static Dictionary<int, int> _Lines = new Dictionary<int, int>();
+        private Dictionary<int, int> _Lines = new Dictionary<int, int>();
         private int _Open = -1;
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace DotNetRemoting
         /// <summary>
         /// The longest message taken; a longer one is reported as BUF_FULL and ends the connection.
         /// </summary>
-        public const int MaxMessage = 1000000;
+        private const int MaxMessage = 1000000;
 
         public event StatusMessageRx StatEvent;
         public event DataRxDelegate DataRxEvent;

@@ -49,11 +49,9 @@ namespace PatchWizard
         /// Set while a run goes on: it ends before the next variable.
         /// </summary>
         public bool StopProcessing;
-        private Form _Owner;
 
         public PatchGenerator(Form owner)
         {
-            _Owner = owner;
         }
 
         private static Dictionary<string, string> ReadConfig(string path)

@@ -108,10 +108,4 @@ namespace SolriNor
             DialogResult = DialogResult.OK;
         }
     }
-
-    public enum VerifierMode
-    {
-        controlled_internally,
-        controlled_externally
-    }
 }

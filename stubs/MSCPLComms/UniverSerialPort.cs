@@ -188,10 +188,13 @@ namespace MSCPLComms
             return _PortsInfo;
         }
 
+        /// <summary>
+        /// The devices of the last poll, in the order they were first found.
+        /// </summary>
         internal List<ValidatorInfo> Devices()
         {
             List<ValidatorInfo> devices = new List<ValidatorInfo>();
-            Dictionary<string, OpenPortInfo> ports = _PortsInfo;
+            Dictionary<string, OpenPortInfo> ports = GetOpenPortsInfo();
             if (ports != null)
                 foreach (OpenPortInfo opi in ports.Values)
                     devices.AddRange(opi.ValidatorsBySerialNumberDict.Values);
@@ -263,25 +266,24 @@ namespace MSCPLComms
         /// </summary>
         public ResponseType SendRaw(string portName, ref byte[] frame)
         {
-            bool attach = _AttachCheckSum;
-            _AttachCheckSum = false;
-            try
-            {
-                return Send(portName, ProtocolType.CCTALK, ref frame, 500, false);
-            }
-            finally
-            {
-                _AttachCheckSum = attach;
-            }
+            SimulatedBus.Load();
+            if (portName == null || !SimulatedBus.Ports.Contains(portName))
+                return Fail("No port " + portName);
+            return SendTo(GetPort(portName), ProtocolType.CCTALK, 0, ref frame, false);
         }
 
         private ResponseType SendTo(BasePort port, ProtocolType protocol, int address, ref byte[] data)
+        {
+            return SendTo(port, protocol, address, ref data, _AttachCheckSum);
+        }
+
+        private ResponseType SendTo(BasePort port, ProtocolType protocol, int address, ref byte[] data, bool attachCheckSum)
         {
             if (_ClosedPorts.Contains(port.Name))
                 return Fail(port.Name + " is closed");
             if (data == null || data.Length == 0 || data.Length > 256)
                 return Fail("Command of " + (data == null ? 0 : data.Length) + " bytes");
-            byte[] frame = _AttachCheckSum ? BaseProtocol.Frame(address, data, CRCType.CHECKSUM) : data;
+            byte[] frame = attachCheckSum ? BaseProtocol.Frame(address, data, CRCType.CHECKSUM) : data;
             byte[] reply = port.Transfer(protocol, frame);
             _StatusMessage = port.Status.StatusMess;
             _RetriesExausted = reply == null;

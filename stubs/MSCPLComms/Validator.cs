@@ -20,8 +20,6 @@ namespace MSCPLComms
 
         private ValidatorInfo Found()
         {
-            if (_Port.GetOpenPortsInfo() == null)
-                _Port.PollAllPorts();
             System.Collections.Generic.List<ValidatorInfo> devices = _Port.Devices();
             if (devices.Count == 0)
                 _StatusMessage = "No validator found";

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -147,22 +146,7 @@ public class ConfigTests
 
     private static TCP_data_struct Verify(string paths)
     {
-        TCP_data_struct t = new TCP_data_struct();
-        t._Command = TcpCommands.VERIFY_DEVICE;
-        byte[] text = Encoding.UTF8.GetBytes(paths);
-        t._TxBuffLen = text.Length;
-        text.CopyTo(t._TxBuffer, 0);
-        using (TcpClient client = new TcpClient("localhost", 45876))
-        {
-            client.ReceiveTimeout = 60000;
-            NetworkStream s = client.GetStream();
-            byte[] data = t.ToArray();
-            s.Write(BitConverter.GetBytes(data.Length), 0, 4);
-            s.Write(data, 0, data.Length);
-            BinaryReader reader = new BinaryReader(s);
-            t.FromArray(reader.ReadBytes(reader.ReadInt32()));
-        }
-        return t;
+        return ServiceTests.Tcp(ServiceTests.Request(TcpCommands.VERIFY_DEVICE, -1, ProtocolType.CCTALK, Encoding.UTF8.GetBytes(paths)));
     }
 
     [Fact]

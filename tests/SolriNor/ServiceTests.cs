@@ -28,7 +28,7 @@ public class ServiceTests
     /// <summary>
     /// One request on the TCP command port, framed as the socket server frames it.
     /// </summary>
-    private static TCP_data_struct Tcp(TCP_data_struct request)
+    internal static TCP_data_struct Tcp(TCP_data_struct request)
     {
         using (TcpClient client = new TcpClient("localhost", 45876))
         {
@@ -44,7 +44,7 @@ public class ServiceTests
         }
     }
 
-    private static TCP_data_struct Request(TcpCommands command, int deviceId = -1, ProtocolType protocol = ProtocolType.CCTALK, params byte[] tx)
+    internal static TCP_data_struct Request(TcpCommands command, int deviceId = -1, ProtocolType protocol = ProtocolType.CCTALK, params byte[] tx)
     {
         TCP_data_struct t = new TCP_data_struct();
         t._Command = command;
