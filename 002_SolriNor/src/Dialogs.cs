@@ -25,6 +25,7 @@ namespace SolriNor
             AcceptButton = ok;
             Text = title;
             AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             StartPosition = FormStartPosition.CenterScreen;
             TopMost = true;
@@ -92,6 +93,7 @@ namespace SolriNor
             AcceptButton = ok;
             CancelButton = cancel;
             AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Text = "  Settings";
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             StartPosition = FormStartPosition.CenterScreen;

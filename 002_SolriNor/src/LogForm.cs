@@ -14,10 +14,10 @@ namespace SolriNor
         public LogForm()
         {
             asyncMessControl1 = new AsyncMessControl();
+            ClientSize = asyncMessControl1.Size;
             asyncMessControl1.Dock = DockStyle.Fill;
             asyncMessControl1.LastOnTop = true;
             Controls.Add(asyncMessControl1);
-            ClientSize = asyncMessControl1.Size;
             Text = "  Serial Module Log";
         }
 
