@@ -23,6 +23,15 @@ public class ProgramTests
     public void StartRestoresSettingsListsPortsStartsServersCountsDaqScansAndHides()
     {
         Assert.True(P.HiddenAfterStart);
+        GloabalUserSettingsContainer._UserSettings.ShowUI = true;
+        Ui.Run(() =>
+        {
+            P.Form.Show();
+            Window.Call(P.Form, "timer_start_Tick", null, EventArgs.Empty);
+            Assert.True(P.Form.Visible);
+            P.Form.Hide();
+        });
+        GloabalUserSettingsContainer._UserSettings.ShowUI = false;
         Assert.Equal("Single", Ui.Run(() => P.Get<ToolStripStatusLabel>("toolStripStatusLabel_mode").Text));
         Assert.Equal(1, P.Get<CommandExec>("_CommandExec").DAQ_DeviceNum);
         Assert.Contains("COM3 Blocked [6]", P.Tree());
@@ -289,6 +298,10 @@ public class ProgramTests
             Assert.Equal("Multiple", Ui.Run(() => P.Get<ToolStripStatusLabel>("toolStripStatusLabel_mode").Text));
             Assert.True(Logger.WriteToFile);
             Assert.False(GloabalUserSettingsContainer._UserSettings.SingleMode);
+
+            File.WriteAllText(P.SettingsFile, "{\"SingleMode\":tr");
+            Assert.False(UserSettingsHolder.Restore(P.SettingsFile).SingleMode);
+            Assert.False(SettingsHolder.Restore(P.SettingsFile + ".missing").FullRescan);
         }
         finally
         {
