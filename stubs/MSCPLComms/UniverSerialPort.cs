@@ -140,6 +140,14 @@ namespace MSCPLComms
         }
 
         /// <summary>
+        /// Asks a device found before who it is now; null when it does not answer.
+        /// </summary>
+        internal ValidatorInfo Describe(ValidatorInfo vi)
+        {
+            return Describe(GetPort(vi.PortName), vi.Protocol, vi.CCTalkAddress);
+        }
+
+        /// <summary>
         /// Asks the device at the address who it is; null when nothing answers.
         /// </summary>
         private ValidatorInfo Describe(BasePort port, ProtocolType protocol, int address)

@@ -32,23 +32,7 @@ namespace MSCPLComms
         public ValidatorInfo GetDevicesDescription()
         {
             ValidatorInfo vi = Found();
-            if (vi == null) return null;
-            ValidatorInfo now = new ValidatorInfo();
-            now.DeviceID = vi.DeviceID;
-            now.CCTalkAddress = vi.CCTalkAddress;
-            now.CurrentCRCType = vi.CurrentCRCType;
-            now.ProductCode = Ask(vi, 244);
-            now.SerialNumber = Ask(vi, 242);
-            now.SoftwareRevision = Ask(vi, 241);
-            now.ConfigNumber = Ask(vi, 243);
-            if (now.ConfigNumber == "") now.ConfigNumber = null;
-            return now.ProductCode == null ? null : now;
-        }
-
-        private string Ask(ValidatorInfo vi, byte header)
-        {
-            byte[] data = new byte[] { header };
-            return Send(vi, ref data) ? BaseProtocol.Text(data) : null;
+            return vi == null ? null : _Port.Describe(vi);
         }
 
         private bool Send(ValidatorInfo vi, ref byte[] data)
