@@ -152,20 +152,21 @@ namespace MSCPLComms
         /// </summary>
         private ValidatorInfo Describe(BasePort port, ProtocolType protocol, int address)
         {
-            if (port.Transfer(protocol, BaseProtocol.Frame(address, new byte[] { 254 }, CRCType.CHECKSUM)) == null)
+            Func<byte, CRCType, byte[]> ask = (header, crc) => port.Transfer(protocol, BaseProtocol.Frame(address, new byte[] { header }, crc));
+            if (ask(254, CRCType.CHECKSUM) == null)
                 return null;
             ValidatorInfo vi = new ValidatorInfo();
             vi.PortName = port.Name;
             vi.Protocol = protocol;
-            vi.ProductCode = BaseProtocol.Text(port.Transfer(protocol, BaseProtocol.Frame(address, new byte[] { 244 }, CRCType.CHECKSUM)));
-            vi.SerialNumber = BaseProtocol.Text(port.Transfer(protocol, BaseProtocol.Frame(address, new byte[] { 242 }, CRCType.CHECKSUM)));
-            vi.SoftwareRevision = BaseProtocol.Text(port.Transfer(protocol, BaseProtocol.Frame(address, new byte[] { 241 }, CRCType.CHECKSUM)));
-            vi.ConfigNumber = BaseProtocol.Text(port.Transfer(protocol, BaseProtocol.Frame(address, new byte[] { 243 }, CRCType.CHECKSUM)));
+            vi.ProductCode = BaseProtocol.Text(ask(244, CRCType.CHECKSUM));
+            vi.SerialNumber = BaseProtocol.Text(ask(242, CRCType.CHECKSUM));
+            vi.SoftwareRevision = BaseProtocol.Text(ask(241, CRCType.CHECKSUM));
+            vi.ConfigNumber = BaseProtocol.Text(ask(243, CRCType.CHECKSUM));
             if (vi.ConfigNumber == "") vi.ConfigNumber = null;
             if (protocol == ProtocolType.CCTALK)
             {
                 vi.CCTalkAddress = address;
-                if (port.Transfer(protocol, BaseProtocol.Frame(address, new byte[] { 254 }, CRCType.CRC16)) != null)
+                if (ask(254, CRCType.CRC16) != null)
                     vi.CurrentCRCType = CRCType.CRC16;
             }
             if (vi.SerialNumber == null) return null;
