@@ -263,8 +263,7 @@ namespace MSCPLComms
         /// </summary>
         public ResponseType Send(string portName, ProtocolType protocol, ref byte[] data, int timeout, bool onlyValraraDevice)
         {
-            SimulatedBus.Load();
-            if (portName == null || !SimulatedBus.Ports.Contains(portName))
+            if (!IsPort(portName))
                 return Fail("No port " + portName);
             ValidatorInfo vi = Devices().Find(v => v.PortName == portName && v.Protocol == protocol);
             return SendTo(GetPort(portName), protocol, vi == null ? 0 : vi.CCTalkAddress, ref data);
@@ -275,10 +274,15 @@ namespace MSCPLComms
         /// </summary>
         public ResponseType SendRaw(string portName, ref byte[] frame)
         {
-            SimulatedBus.Load();
-            if (portName == null || !SimulatedBus.Ports.Contains(portName))
+            if (!IsPort(portName))
                 return Fail("No port " + portName);
             return SendTo(GetPort(portName), ProtocolType.CCTALK, 0, ref frame, false);
+        }
+
+        private static bool IsPort(string portName)
+        {
+            SimulatedBus.Load();
+            return portName != null && SimulatedBus.Ports.Contains(portName);
         }
 
         private ResponseType SendTo(BasePort port, ProtocolType protocol, int address, ref byte[] data)
@@ -311,8 +315,7 @@ namespace MSCPLComms
 
         public bool OpenPort(string portName)
         {
-            SimulatedBus.Load();
-            if (!SimulatedBus.Ports.Contains(portName) || SimulatedBus.BlockedPorts.Contains(portName))
+            if (!IsPort(portName) || SimulatedBus.BlockedPorts.Contains(portName))
                 return false;
             _ClosedPorts.Remove(portName);
             return true;
