@@ -518,7 +518,7 @@ namespace SolriNor
                 // DAQ enumeration opens device 0 when one is found; the Close further down
                 // releases it again before the first scan.
                 EmumerateDAQ_Devices(); 
-                notifyIcon1.Click +=new EventHandler(notifyIcon1_Click);
+                notifyIcon1.MouseClick += new MouseEventHandler(notifyIcon1_Click);
                 notifyIcon1.DoubleClick += new EventHandler(notifyIcon1_DoubleClick);
                 GetNumberOnlineDevices();
                 timer_blink.Start();

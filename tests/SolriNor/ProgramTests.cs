@@ -122,7 +122,6 @@ public class ProgramTests
     {
         Action[] entries =
         {
-            () => Ui.Run(() => Window.Call(P.Form, "notifyIcon1_Click", P.Get<NotifyIcon>("notifyIcon1"), new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0))),
             () => P.Click("rescanToolStripMenuItem"),
             () => P.Click("scanToolStripMenuItem"),
             () => Ui.Run(() => Window.Call(P.Get<TreeView>("treeView1"), "OnKeyDown", new KeyEventArgs(Keys.S)))
@@ -138,6 +137,40 @@ public class ProgramTests
         }
         finally
         {
+            P.SetDevices(ProgramFixture.Devices);
+            P.Rescan();
+        }
+    }
+
+    private string[] Logged(string end)
+    {
+        return Ui.Run(() => P.Get<LogForm>("_LogForm").Controls[0].Controls.OfType<GenericSaveForm.ErrorList>().Single()
+            .Items.Cast<ListViewItem>().Select(i => i.Text).Where(t => t.EndsWith(end)).ToArray());
+    }
+
+    [Fact]
+    public void ALeftClickOnTheTrayIconRescansAndARightClickOnlyOpensItsMenu()
+    {
+        // As Mono raises them: NotifyIcon.OnMouseUp opens the menu on a right click, then raises Click and MouseClick.
+        Action<MouseButtons> click = b => Ui.Run(() => Window.Call(P.Get<NotifyIcon>("notifyIcon1"), "OnMouseUp", new MouseEventArgs(b, 1, 0, 0, 0)));
+        ContextMenuStrip menu = P.Get<ContextMenuStrip>("contextMenuStrip_rmouse");
+        P.Click("showLogToolStripMenuItem");
+        LogForm log = P.Get<LogForm>("_LogForm");
+        Ui.Run(() => Window.Find<RadioButton>(log, "All").Checked = true);
+        int before = Logged(",Manual rescan").Length;
+        P.SetDevices(ProgramFixture.Devices + "DEVICE COM5 NAMA QL2 95 1 - -1 CHECKSUM\n");
+        try
+        {
+            List<string> tree = P.Tree();
+            click(MouseButtons.Right);
+            Assert.True(Ui.Run(() => menu.Visible));
+            Assert.Equal(tree, P.Tree());
+            click(MouseButtons.Left);
+            Assert.True(Ui.WaitUntil(() => P.Tree().Contains("COM5, Nama [0]") && Logged(",Manual rescan").Length == before + 1));
+        }
+        finally
+        {
+            Ui.Run(() => { menu.Close(); Window.Find<RadioButton>(log, "Errors").Checked = true; log.Hide(); });
             P.SetDevices(ProgramFixture.Devices);
             P.Rescan();
         }
@@ -245,8 +278,7 @@ public class ProgramTests
         Logger.Log(ErrorLevel.WARNING, "warning " + id);
         P.Click("showLogToolStripMenuItem");
         LogForm log = P.Get<LogForm>("_LogForm");
-        GenericSaveForm.ErrorList list = Ui.Run(() => log.Controls[0].Controls.OfType<GenericSaveForm.ErrorList>().Single());
-        Func<string[]> shown = () => Ui.Run(() => list.Items.Cast<ListViewItem>().Select(i => i.Text).Where(t => t.Contains(id)).ToArray());
+        Func<string[]> shown = () => Logged(id);
         Assert.True(Ui.WaitUntil(() => shown().Length == 1));
         Assert.EndsWith("fatal " + id, shown()[0]);
 
