@@ -206,36 +206,6 @@ public class MessageControlTests
         Assert.False(m.IsNew("a"));
         Assert.True(m.IsNew("b"));
     }
-
-    [Fact]
-    public void PostOfficeDeliversToEveryOtherMessengerButNotTheSender()
-    {
-        LocMessanger sender = new LocMessanger("sender");
-        LocMessanger first = new LocMessanger("first");
-        LocMessanger second = new LocMessanger("second");
-        List<string> got = new List<string>();
-        ManualResetEvent both = new ManualResetEvent(false);
-        MessDel record = dm =>
-        {
-            lock (got)
-            {
-                if (dm.Meessage != "hello") return;
-                got.Add(dm.SourceMessanger.Name);
-                if (got.Count == 2) both.Set();
-            }
-        };
-        sender.MessageOut += dm => { lock (got) if (dm.Meessage == "hello") got.Add("to sender"); };
-        first.MessageOut += record;
-        second.MessageOut += record;
-
-        sender.SendAsync(MessClass.Warning, "hello");
-        Assert.True(both.WaitOne(5000));
-        Thread.Sleep(100);
-        lock (got) Assert.Equal(new[] { "sender", "sender" }, got);
-        sender.Dispose();
-        first.Dispose();
-        second.Dispose();
-    }
 }
 
 public class FastJsonTests

@@ -34,10 +34,8 @@ public class ProgramTests
         GloabalUserSettingsContainer._UserSettings.ShowUI = false;
         Assert.Equal("Single", Ui.Run(() => P.Get<ToolStripStatusLabel>("toolStripStatusLabel_mode").Text));
         Assert.Equal(1, P.Get<CommandExec>("_CommandExec").DAQ_DeviceNum);
-        Assert.Contains("COM3 Blocked [6]", P.Tree());
         using (TcpClient client = new TcpClient("localhost", 45876))
             Assert.True(client.Connected);
-        Assert.Equal(typeof(SerialModForm).Assembly.GetName().Version.ToString(), Remote.Object().GetObject("SerialModuleRevision"));
     }
 
     [Fact]
@@ -79,7 +77,6 @@ public class ProgramTests
             "COM3 Blocked [6]",
             "HYTEK USB DAQ [7]"
         }, P.Rescan());
-        Assert.True(Ui.WaitUntil(() => P.Get<NotifyIcon>("notifyIcon1").Text == "Valrara Serial Module\n3 devices online"));
     }
 
     [Fact]

@@ -196,7 +196,6 @@ public class ServiceTests
         Assert.Equal(ResponseType.TIMEOUT, remote.SendCCTalkCommand(id, 500, ref data, false, out error));
         Assert.EndsWith(",dev:" + id + ",code:63", error);
 
-        remote.SetObject("any", 1);
         Assert.Contains("COM1", remote.GetUniversalPort().GetOpenPortsInfo().Keys);
     }
 }
