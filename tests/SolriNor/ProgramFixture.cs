@@ -75,11 +75,6 @@ public class ProgramFixture
         Ui.Run(() => Get<ToolStripMenuItem>(menuItem).PerformClick());
     }
 
-    public string Status
-    {
-        get { return Ui.Run(() => Get<ToolStripStatusLabel>("toolStripStatusLabel_status").Text); }
-    }
-
     public bool ScanComplete()
     {
         return Ui.WaitUntil(() => Get<ToolStripStatusLabel>("toolStripStatusLabel_status").Text == "Scan Complete");
