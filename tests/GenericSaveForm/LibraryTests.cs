@@ -96,11 +96,28 @@ public class AsyncMessControlTests
         Assert.Equal(0, Ui.Run(() => list.Count));
         Assert.Equal("0", Ui.Run(() => count.Text));
 
+        // Added and posted from several threads at once, each message is written once (the Errors
+        // view keeps the warnings out of the list).
+        Ui.Run(() => panel.SetMessageClass(MessClass.Error));
+        System.Threading.Tasks.Parallel.For(0, 4, t =>
+        {
+            for (int i = 0; i < 250; i++)
+            {
+                panel.AddMessage(MessClass.Warning, "added");
+                AsyncMessControl.PostStaticMessage(MessClass.Warning, "posted");
+            }
+        });
+        Func<int> handled = () => File.ReadAllLines(log).Count(l => l.EndsWith("Warning,added") || l.EndsWith("Warning,posted"));
+        Assert.True(SpinWait.SpinUntil(() => handled() == 2000, 15000));
+
         string written = File.ReadAllText(log);
         Assert.Contains("Warning,disk warm", written);
         Assert.Contains("Error,disk full", written);
         Assert.Contains("Info,posted info", written);
+        LocMessanger main = Window.Get<LocMessanger>(panel, "_LocMessangerMain");
         Ui.Run(() => form.Dispose());
+        AsyncMessControl.PostStaticMessage(MessClass.Error, "after close");
+        Assert.Equal("LocMessanger,Main,0", main.ToString());
     }
 }
 
@@ -136,6 +153,12 @@ public class UserSplitterTests
         clickGrip();
         Assert.True(Ui.WaitUntil(() => side.Width == 200, 5000));
         Ui.Run(() => form.Dispose());
+
+        // In a process of its own: the grip is clicked and its form closes before the toggle is due.
+        System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.exe") + "\" splitter");
+        psi.UseShellExecute = false;
+        psi.RedirectStandardOutput = true;
+        Assert.Contains("CLOSED", ProgramFixture.Output(System.Diagnostics.Process.Start(psi)));
     }
 }
 

@@ -105,6 +105,7 @@ namespace GenericSaveForm
             // handle.
             if (!_hanleCrtd)
                 return;
+            lock (_locQ)
             while (_locQ.Count > 0)
             {
                 D_Mess mess = _locQ.Dequeue();
@@ -130,7 +131,8 @@ namespace GenericSaveForm
         }
         public void AddMessage(D_Mess dm)
         {
-            _locQ.Enqueue(dm);
+            lock (_locQ)
+                _locQ.Enqueue(dm);
             UpdateList();
         }
         public void AddMessage(MessClass mtype, string txt)

@@ -107,7 +107,8 @@ namespace GenericSaveForm
         {
             Stop();
             System.Threading.Thread.Sleep(100);
-            _TimerThread.Abort();
+            if (_TimerThread != null)
+                _TimerThread.Abort();
         }
     }
 
@@ -156,7 +157,7 @@ namespace GenericSaveForm
 
         /// <summary>
         /// Reports true on the first call and whenever obj differs from the previous value by
-        /// Equals; a null previous value throws on the next call.
+        /// Equals; null equals only null.
         /// </summary>
         public bool IsNew(T obj)
         {
@@ -167,7 +168,7 @@ namespace GenericSaveForm
                 return true;
             }
 
-            if (previous.Equals(obj))
+            if (Equals(previous, obj))
                 return false;
 
             previous = obj;
@@ -210,11 +211,18 @@ namespace GenericSaveForm
         {
             MessHolder h = new MessHolder();
             h.M = m;
-            Messangers.Add(h);
+            lock (Messangers)
+                Messangers.Add(h);
+        }
+        public static void RemoveMessager(LocMessanger m)
+        {
+            lock (Messangers)
+                Messangers.RemoveAll(h => h.M == m);
         }
 
         internal static void Dispatch(D_Mess dm)
         {
+            lock (Messangers)
             for (int i = 0; i < Messangers.Count; i++)
             {
                 MessHolder mess = Messangers[i];
@@ -313,6 +321,7 @@ namespace GenericSaveForm
         }
         public void Dispose()
         {
+            PostOffice.RemoveMessager(this);
             _SafeQueue.Dispose();
         }
     }
@@ -400,7 +409,8 @@ namespace GenericSaveForm
                     // wait in the queue until the next one arrives.
                     while (Q_in.Count > 0 && _QueNotEmpyEvent != null)
                     {
-                        mess = Q_in.Dequeue();
+                        lock (_locker)
+                            mess = Q_in.Dequeue();
                         _QueNotEmpyEvent(mess);
                     }
                 }

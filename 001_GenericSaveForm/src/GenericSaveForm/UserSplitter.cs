@@ -331,11 +331,13 @@ namespace GenericSaveForm
         /// <param name="disposing"></param>
         protected override void Dispose(bool disposing)
         {
-            // components owns both image lists, so disposing it releases them.
+            // components owns both image lists, so disposing it releases them. The grip's timer
+            // goes too, so a toggle still due does not call into the disposed splitter.
             if (disposing && (components != null))
             {
                 components.Dispose();
             }
+            _WinTimer.Dispose();
             base.Dispose(disposing);
         }
 
@@ -424,6 +426,12 @@ namespace GenericSaveForm
                     _Connection_timer.Change(ConnTimeOut, ConnTimeOut);
             }
 
+
+            public void Dispose()
+            {
+                if (_Connection_timer != null)
+                    _Connection_timer.Dispose();
+            }
 
             /// <summary>
             /// Javlja slanje Thick dogadjaja!
