@@ -344,6 +344,7 @@ namespace SolriNor
                         {
                             txsv._ResponseType = (int)ResponseType.TIMEOUT;
                         }
+                        cv.Dispose ();
                         break;
                     case TcpCommands.DAQ_COMMAND:
                         this.DAQLib.Open (0);
@@ -429,6 +430,7 @@ namespace SolriNor
                                 if (txsv._TxBuffLen < 0 || txsv._TxBuffLen > 10000)
                                 {
                                     txsv.WriteErrorDescription ("usp.send():errror, txbufflen =" + txsv._TxBuffLen);
+                                    txsv._ResponseType = (int)ResponseType.TIMEOUT;
 
                                     break;
                                 }
@@ -470,7 +472,7 @@ namespace SolriNor
                                             }
                                             else
                                             {
-                                                resp = this.UniverSerialPort.Send ((ProtocolType)txsv._ProtocolType, ref TxArr, txsv._TimeOut, (txsv.OnlyValraraDevice > 0));
+                                                resp = this.UniverSerialPort.Send ((ProtocolType)txsv._ProtocolType, ref TxArrRetry, txsv._TimeOut, (txsv.OnlyValraraDevice > 0));
                                             }
                                         }
                                         else
@@ -480,8 +482,9 @@ namespace SolriNor
 
                                         if (TxArrRetry != null)
                                         {
-                                            Array.Copy (TxArrRetry, txsv._TxBuffer, txsv._TxBuffLen);
+                                            TxArr = TxArrRetry;
                                         }
+                                        txsv._ResponseType = (int)resp;
 
                                         Logger.Log (ErrorLevel.WARNING, "Send retry 0123");
                                     }
@@ -528,6 +531,8 @@ namespace SolriNor
             catch (Exception e)
             {
                 Logger.Log (ErrorLevel.FATAL, "Exception:" + e.Message);
+                txsv._ResponseType = (int)ResponseType.TIMEOUT;
+                txsv.WriteErrorDescription ("Exception:" + e.Message);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace SolriNor
 
         static void CurrentDomain_UnhandledException (object sender, UnhandledExceptionEventArgs e)
         {
-            Logger.Log (ErrorLevel.FATAL, "Unhandled exception1 " + e.ToString ());
+            Logger.Log (ErrorLevel.FATAL, "Unhandled exception1 " + e.ExceptionObject.ToString ());
         }
 
         static void Application_ThreadException (object sender, System.Threading.ThreadExceptionEventArgs e)

@@ -331,7 +331,7 @@ namespace SolriNor
                             foreach (ValidatorInfo val in port.ValidatorsBySerialNumberDict.Values)
                             {
                                 string text = null;
-                                string prodCode = val.ProductCode;
+                                string prodCode = val.ProductCode ?? "";
                                 string serNumber = val.SerialNumber;
                                 string swRev = val.SoftwareRevision;
                                 int iswRev = 0;
@@ -343,9 +343,6 @@ namespace SolriNor
                                 // earlier ones, so a code containing both "SP-1" and "QL1" ends up
                                 // with image 1.
                                 int CurrImageIndex = 9;
-                                // prodCode is dereferenced without a null check; a device with no
-                                // product code throws and the whole rebuild stops in the catch
-                                // below, leaving a partial tree.
                                 if (prodCode.IndexOf("SP-2") != -1)
                                 {
                                     CurrImageIndex = 5; //bill spools
@@ -639,7 +636,7 @@ namespace SolriNor
                 {
                     // The end-session message is handled directly only when the OS major version
                     // is 5; on other versions it goes to base processing unchanged.
-                    int lparam = m.LParam.ToInt32();                
+                    long lparam = m.LParam.ToInt64();                
                     int iWinMajorVersion = Environment.OSVersion.Version.Major;
                     if (iWinMajorVersion == 5)
                     {
@@ -758,11 +755,10 @@ namespace SolriNor
         {
             try
             {
-                // After the message the code still reads LastActiveNode.Tag, so a null node throws
-                // into the empty catch below.
                 if (LastActiveNode == null)
                 {
                     MessageBox.Show("node is not selected");
+                    return;
                 }
                 // The target is the node last hovered over, which can differ from the selected
                 // node.

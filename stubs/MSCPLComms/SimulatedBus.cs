@@ -42,7 +42,7 @@ namespace MSCPLComms
             switch (header)
             {
                 case 254: return new byte[0];
-                case 244: return Encoding.ASCII.GetBytes(ProductCode);
+                case 244: return ProductCode == null ? null : Encoding.ASCII.GetBytes(ProductCode);
                 case 243: return Encoding.ASCII.GetBytes(ConfigNumber ?? "");
                 case 242: return Encoding.ASCII.GetBytes(SerialNumber);
                 case 241: return Encoding.ASCII.GetBytes(SoftwareRevision);
@@ -132,7 +132,7 @@ namespace MSCPLComms
                             SimDevice d = new SimDevice();
                             d.Port = w[1];
                             d.Protocol = (ProtocolType)Enum.Parse(typeof(ProtocolType), w[2], true);
-                            d.ProductCode = w[3];
+                            d.ProductCode = w[3] == "-" ? null : w[3];
                             d.SerialNumber = w[4];
                             d.SoftwareRevision = w[5];
                             d.ConfigNumber = w[6] == "-" ? null : w[6];

@@ -88,7 +88,7 @@ public class ProgramTests
             "DEVICE COM1 CCTALK MSC 5 1 - 7 CHECKSUM\nDEVICE COM1 CCTALK XYZ 6 1 - 8 CHECKSUM\n" +
             "DEVICE COM1 CCTALK SP-1/QL1 7 1 - 9 CHECKSUM\nDEVICE COM1 CCTALK MS3 8 376 - 10 CHECKSUM\n" +
             "DEVICE COM1 CCTALK QL3 9 375 - 11 CHECKSUM\nDEVICE COM1 CCTALK QL3 10 380 - 12 CHECKSUM\n" +
-            "DEVICE COM2 NAMA QL2 11 1 - -1 CHECKSUM\n");
+            "DEVICE COM1 CCTALK - 12 1 - 13 CHECKSUM\nDEVICE COM2 NAMA QL2 11 1 - -1 CHECKSUM\n");
         try
         {
             Assert.Equal(new[]
@@ -103,6 +103,7 @@ public class ProgramTests
                 "  SP-1/QL1, 1, #7, CCTAddress=9, CHECKSUM [1]",
                 "  MS3, 376, #8, CCTAddress=10, CHECKSUM [3]",
                 "  QL3, 375, #9, CCTAddress=11, CHECKSUM [3]",
+                "  , 1, #12, CCTAddress=13, CHECKSUM [9]",
                 "COM2, Nama [0]",
                 "  QL2, 1, #11 [2]",
                 "HYTEK USB DAQ [7]"

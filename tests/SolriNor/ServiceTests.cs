@@ -115,6 +115,20 @@ public class ServiceTests
         TCP_data_struct silent = Tcp(Request(TcpCommands.SEND, Id("7788"), ProtocolType.CCTALK, 99));
         Assert.Equal((int)ResponseType.TIMEOUT, silent._ResponseType);
         Assert.StartsWith("COM1: no reply to 28 00 01 63", silent.ErrorDescription);
+
+        // Two ccTalk devices answer no send to the one ccTalk device; after the retry's poll only SP-1 is left.
+        P.SetDevices(ProgramFixture.Devices.Replace("DEVICE COM1 CCTALK QL3 100231 375 CFG12 2 CRC16\n", ""));
+        try
+        {
+            TCP_data_struct retried = Tcp(Request(TcpCommands.SEND, -1, ProtocolType.CCTALK, 242));
+            Assert.Equal((int)ResponseType.GOOD_RESPONSE, retried._ResponseType);
+            Assert.Equal("7788", Rx(retried));
+        }
+        finally
+        {
+            P.SetDevices(ProgramFixture.Devices);
+            P.Rescan();
+        }
     }
 
     [Fact]
