@@ -116,7 +116,8 @@ public class ServiceTests
         Assert.Equal((int)ResponseType.TIMEOUT, silent._ResponseType);
         Assert.StartsWith("COM1: no reply to 28 00 01 63", silent.ErrorDescription);
 
-        // Two ccTalk devices answer no send to the one ccTalk device; after the retry's poll only SP-1 is left.
+        // The last scan knows two ccTalk devices, so a send to the one ccTalk device fails at first;
+        // the retry's poll finds only SP-1 left, and its answer is the reply.
         P.SetDevices(ProgramFixture.Devices.Replace("DEVICE COM1 CCTALK QL3 100231 375 CFG12 2 CRC16\n", ""));
         try
         {
