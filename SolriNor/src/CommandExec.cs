@@ -222,7 +222,7 @@ namespace SolriNor
             }
 
             if (sm.Status == DotNetRemoting.status.BUF_FULL)
-                Logger.Log (ErrorLevel.FATAL, sm.ToString ());
+                Logger.Log (ErrorLevel.FATAL_ERROR, sm.ToString ());
             else
                 Logger.Log (ErrorLevel.INFORMATIONAL, sm.ToString ());
         }
@@ -314,7 +314,7 @@ namespace SolriNor
             }
             catch (Exception e)
             {
-                Logger.Log (ErrorLevel.FATAL, "CommandExec.PollAllPorts()" + e.Message);
+                Logger.Log (ErrorLevel.FATAL_ERROR, "CommandExec.PollAllPorts()" + e.Message);
                 return false;
             }
         }
@@ -377,7 +377,7 @@ namespace SolriNor
                                 bool RetStatus;
                                 RetStatus = this.PollAllPorts (false);
                                 if (RetStatus == false)
-                                    Logger.Log (ErrorLevel.FATAL, "GET_ALLPORTS polling ports 2 failed");
+                                    Logger.Log (ErrorLevel.FATAL_ERROR, "GET_ALLPORTS polling ports 2 failed");
                                 ports = this.UniverSerialPort.GetOpenPortsInfoNow ();
                             }
                             txsv.AddPorts (ports, GloabalUserSettingsContainer._UserSettings.UseUsbAPIOnly);
@@ -389,7 +389,7 @@ namespace SolriNor
                             txsv._ResponseType = (int)ResponseType.TIMEOUT;
 
                             txsv.WriteErrorDescription ("GetAllPorts:" + ex1.Message);
-                            Logger.Log (ErrorLevel.FATAL, "GET_ALLPORTS(11)," + ex1.Message);
+                            Logger.Log (ErrorLevel.FATAL_ERROR, "GET_ALLPORTS(11)," + ex1.Message);
                         }
                         break;
                     case TcpCommands.SCAN_ALLPORTS:
@@ -530,7 +530,7 @@ namespace SolriNor
             }
             catch (Exception e)
             {
-                Logger.Log (ErrorLevel.FATAL, "Exception:" + e.Message);
+                Logger.Log (ErrorLevel.FATAL_ERROR, "Exception:" + e.Message);
                 txsv._ResponseType = (int)ResponseType.TIMEOUT;
                 txsv.WriteErrorDescription ("Exception:" + e.Message);
             }

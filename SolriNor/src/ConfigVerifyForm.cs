@@ -497,7 +497,7 @@ namespace SolriNor
 			}
 			else
 			{
-				Logger.Log(ErrorLevel.Info, "Map File found, vmode=" + _VerifierMode.ToString());
+				Logger.Log(ErrorLevel.INFORMATIONAL, "Map File found, vmode=" + _VerifierMode.ToString());
 
 				bool Yes1 = Yes;
 				// In external mode the inputs stay disabled, since the path comes from the

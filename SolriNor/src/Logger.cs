@@ -1,16 +1,14 @@
 namespace SolriNor
 {
     /// <summary>
-    /// Most severe first. FATAL and Info are other names of FATAL_ERROR and INFORMATIONAL.
+    /// Most severe first.
     /// </summary>
     public enum ErrorLevel
     {
         FATAL_ERROR,
         WARNING,
         INFORMATIONAL,
-        VERBOSE,
-        FATAL = FATAL_ERROR,
-        Info = INFORMATIONAL
+        VERBOSE
     }
 
     /// <summary>

@@ -47,15 +47,15 @@ namespace SolriNor
 
         static void CurrentDomain_UnhandledException (object sender, UnhandledExceptionEventArgs e)
         {
-            Logger.Log (ErrorLevel.FATAL, "Unhandled exception1 " + e.ExceptionObject.ToString ());
+            Logger.Log (ErrorLevel.FATAL_ERROR, "Unhandled exception1 " + e.ExceptionObject.ToString ());
         }
 
         static void Application_ThreadException (object sender, System.Threading.ThreadExceptionEventArgs e)
         {
             if (e.Exception == null)
-                Logger.Log (ErrorLevel.FATAL, "Thread Unhandled exception2 null(2)");
+                Logger.Log (ErrorLevel.FATAL_ERROR, "Thread Unhandled exception2 null(2)");
             else
-                Logger.Log (ErrorLevel.FATAL, "Thread Unhandled exception2 " + e.Exception.Message);
+                Logger.Log (ErrorLevel.FATAL_ERROR, "Thread Unhandled exception2 " + e.Exception.Message);
         }
 
     }
