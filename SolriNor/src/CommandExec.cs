@@ -56,7 +56,7 @@ namespace SolriNor
             SerialRemotingObject.SetObjEvent += new SetObjectDel (SerialRemotingObject_SetObjEvent);
             SerialRemotingObject.GetObjEvent += new GetObjectDel (SerialRemotingObject_GetObjEvent);
             SerialRemotingObject.CCtalkEventCommand += new SendCCTalkCommandDelegate (SerialRemotingObject_CCtalkEventCommand);
-            SerialRemotingObject.VersionCommand += new GetSerialModuleVersionDeleg (SerialRemotingObject_VesionCommand);
+            SerialRemotingObject.VersionCommand += new GetSerialModuleVersionDeleg (SerialRemotingObject_VersionCommand);
             SerialRemotingObject.GetUniPortEvent += new GetUniversalPortDeleg (SerialRemotingObject_GetUniPortEvent);
         }
 
@@ -65,7 +65,7 @@ namespace SolriNor
             return this._UniverSerialPort;
         }
 
-        string SerialRemotingObject_VesionCommand ()
+        string SerialRemotingObject_VersionCommand ()
         {
             string Version = Assembly.GetEntryAssembly ().GetName ().Version.ToString ();
             return Version;

@@ -291,7 +291,7 @@ namespace SolriNor
 
 		}
 
-		private bool CheckIfSuppored()
+		private bool CheckIfSupported()
 		{
 			Validator v = new Validator(_UPort);
 			ValidatorInfo info = v.GetDevicesDescription();
@@ -330,7 +330,7 @@ namespace SolriNor
 				MessageBox.Show("File to verify not found:" + textBox_path.Text);
 			else
 			{
-				if (!CheckIfSuppored()) return;
+				if (!CheckIfSupported()) return;
 
 				VarsCnt = 0;
 				toolStripStatusLabel_stat.Text = "Status : Verification started";
@@ -539,7 +539,7 @@ namespace SolriNor
 
 		private void button_upload_Click(object sender, System.EventArgs e)
 		{
-			if (!CheckIfSuppored()) return;
+			if (!CheckIfSupported()) return;
 
 			if ((textBox_path.Text == null) || ( System.IO.File.Exists(textBox_path.Text) == false) )
 				MessageBox.Show("File to upload not found");

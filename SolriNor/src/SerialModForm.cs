@@ -33,8 +33,8 @@ namespace SolriNor
         private TreeNode LastActiveNode = null;
         public DateTime LastCommunication = DateTime.MaxValue;
         private bool ExitMenuWasClicked = false;
-        private string UserSettingsFileMame = "serusersett.json";
-        private string StateFileMame = "serstate.json";
+        private string UserSettingsFileName = "serusersett.json";
+        private string StateFileName = "serstate.json";
 
         private IContainer components = null;
         private TreeView treeView1;
@@ -69,8 +69,8 @@ namespace SolriNor
 
         public SerialModForm()
         {
-            UserSettingsFileMame = Path.Combine(Application.StartupPath, UserSettingsFileMame);
-            StateFileMame = Path.Combine(Application.StartupPath,StateFileMame);
+            UserSettingsFileName = Path.Combine(Application.StartupPath, UserSettingsFileName);
+            StateFileName = Path.Combine(Application.StartupPath,StateFileName);
             _SerialModForm = this;
             BasePort.SendStartEvent += new SendStartDelegate(BaseProtocol_SendStartEvent);
             _LogForm = new LogForm();         
@@ -221,13 +221,13 @@ namespace SolriNor
         {
             if (GloabalUserSettingsContainer._UserSettings.ScanLocked == false)
             {
-                GloabalStateContainer._StateSettings.Save(StateFileMame);
+                GloabalStateContainer._StateSettings.Save(StateFileName);
             }
             else
             {
                 if (MessageBox.Show("The state file is locked, overwrite?", "Warning", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning) == DialogResult.Yes)
                 {
-                    GloabalStateContainer._StateSettings.Save(StateFileMame);
+                    GloabalStateContainer._StateSettings.Save(StateFileName);
                 }
             }
         }
@@ -261,7 +261,7 @@ namespace SolriNor
                 throw new Exception("GetNumberOnlineDevices()," + ex.Message);
             }
         }  
-        private void EmumerateDAQ_Devices()
+        private void EnumerateDAQ_Devices()
         {
             if (_CommandExec.DAQ_DeviceNum < 1)
             {
@@ -456,10 +456,10 @@ namespace SolriNor
                 Logger.Log(ErrorLevel.VERBOSE, "PollAllPorts");
                 // Both NAMA and CCTalk are probed on every scan; the list is replaced each time
                 // rather than appended to.
-                List<ProtocolType> pserslist = new List<ProtocolType>();
-                pserslist.Add(ProtocolType.NAMA);
-                pserslist.Add(ProtocolType.CCTALK);                
-                UniverSerialPort.Poll_Supported_protocols = pserslist;
+                List<ProtocolType> supported = new List<ProtocolType>();
+                supported.Add(ProtocolType.NAMA);
+                supported.Add(ProtocolType.CCTALK);                
+                UniverSerialPort.Poll_Supported_protocols = supported;
                 if (Async == true) 
                 { UniverSerialPort.PollAllPortsAsync(); }
                 else 
@@ -485,10 +485,10 @@ namespace SolriNor
                 // User settings must be restored before anything reads
                 // GloabalUserSettingsContainer, since the port enumeration and logger flags below
                 // depend on them.
-                GloabalUserSettingsContainer._UserSettings = UserSettingsHolder.Restore(UserSettingsFileMame);
+                GloabalUserSettingsContainer._UserSettings = UserSettingsHolder.Restore(UserSettingsFileName);
                 Logger.WriteToFile = GloabalUserSettingsContainer._UserSettings.EnableLogging;
                 Logger.FileErrorLevel = GloabalUserSettingsContainer._UserSettings._ErrorLevel;
-                GloabalStateContainer._StateSettings = SettingsHolder.Restore(StateFileMame);
+                GloabalStateContainer._StateSettings = SettingsHolder.Restore(StateFileName);
 
                 string SoftUpdFn = Application.StartupPath + "\\SoftwareUpdater.exe";
                 if (File.Exists(SoftUpdFn))
@@ -514,7 +514,7 @@ namespace SolriNor
                 _CommandExec.UniverSerialPort = UniverSerialPort;
                 // DAQ enumeration opens device 0 when one is found; the Close further down
                 // releases it again before the first scan.
-                EmumerateDAQ_Devices(); 
+                EnumerateDAQ_Devices(); 
                 notifyIcon1.MouseClick += new MouseEventHandler(notifyIcon1_Click);
                 notifyIcon1.DoubleClick += new EventHandler(notifyIcon1_DoubleClick);
                 GetNumberOnlineDevices();
@@ -526,8 +526,8 @@ namespace SolriNor
                 timer_start.Start(); 
                 _CommandExec.DAQLib.Close();
                 PollAllPorts(true);
-                Logger.Log(ErrorLevel.VERBOSE, "User, " + UserSettingsFileMame);
-                Logger.Log(ErrorLevel.VERBOSE, "State, " + StateFileMame);
+                Logger.Log(ErrorLevel.VERBOSE, "User, " + UserSettingsFileName);
+                Logger.Log(ErrorLevel.VERBOSE, "State, " + StateFileName);
                 
             }
             catch (Exception ex)
@@ -713,7 +713,7 @@ namespace SolriNor
             // warned, and silent mode skips even that.
             if (GloabalUserSettingsContainer._UserSettings.ScanLocked == false)
             {
-                GloabalStateContainer._StateSettings.Save(StateFileMame);
+                GloabalStateContainer._StateSettings.Save(StateFileName);
             }
             else
             {                
@@ -746,7 +746,7 @@ namespace SolriNor
             SettingsForm frm = new SettingsForm();
             if (frm.ShowDialog() == DialogResult.OK)
             {
-                GloabalUserSettingsContainer._UserSettings.Save(UserSettingsFileMame);
+                GloabalUserSettingsContainer._UserSettings.Save(UserSettingsFileName);
             }
             ApplyMode();
         }

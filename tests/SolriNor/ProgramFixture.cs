@@ -49,8 +49,8 @@ public class ProgramFixture
     public SerialModForm Start()
     {
         SerialModForm f = new SerialModForm();
-        typeof(SerialModForm).GetField("UserSettingsFileMame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(f, SettingsFile);
-        typeof(SerialModForm).GetField("StateFileMame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(f, StateFile);
+        typeof(SerialModForm).GetField("UserSettingsFileName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(f, SettingsFile);
+        typeof(SerialModForm).GetField("StateFileName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(f, StateFile);
         f.Show();
         return f;
     }

@@ -12,7 +12,7 @@ namespace GenericSaveForm
     /// </summary>
     public class AsyncMessControl : System.Windows.Forms.UserControl
     {
-        private bool _hanleCrtd;
+        private bool _handleCreated;
         private Logger _Logger;
         private bool _WithWritingToFile;
         private WinTimer _timer = new WinTimer();
@@ -22,7 +22,7 @@ namespace GenericSaveForm
         /// Static, so PostStaticMessage works without a control instance, and every control's
         /// "Main" messenger receives those messages.
         /// </summary>
-        static private LocMessanger _LocMessangeIn = new LocMessanger("MessIn");
+        static private LocMessanger _LocMessangerIn = new LocMessanger("MessIn");
         private LocMessanger _LocMessangerMain = new LocMessanger("Main");
 
         private ErrorList errorList1;
@@ -75,7 +75,7 @@ namespace GenericSaveForm
         }
         static public void PostStaticMessage(MessClass mtype, string txt)
         {
-            _LocMessangeIn.SendAsync(mtype, txt);
+            _LocMessangerIn.SendAsync(mtype, txt);
         }
 
         private void _LocMessangerMain_MessageOut(D_Mess dm)
@@ -103,20 +103,20 @@ namespace GenericSaveForm
         {
             // Messages wait in _locQ until the window handle exists, because BeginInvoke needs a
             // handle.
-            if (!_hanleCrtd)
+            if (!_handleCreated)
                 return;
             lock (_locQ)
             while (_locQ.Count > 0)
             {
                 D_Mess mess = _locQ.Dequeue();
                 if (mess != null)
-                    if (mess.Meessage != null)
-                        AddMessageInternal(mess._MessClass, mess.Meessage);
+                    if (mess.Message != null)
+                        AddMessageInternal(mess._MessClass, mess.Message);
             }
         }
         private void LogPanel_HandleCreated(object sender, EventArgs e)
         {
-            _hanleCrtd = true;
+            _handleCreated = true;
             UpdateList();
             // Adds an empty entry, then clears the list at once, so the list starts empty and the
             // count label shows its value.
@@ -139,7 +139,7 @@ namespace GenericSaveForm
         {
             D_Mess dm = new D_Mess();
             dm._MessClass = mtype;
-            dm.Meessage = txt;
+            dm.Message = txt;
             AddMessage(dm);
         }
         private void AddMessageInternal(MessClass mtype, string txt)
@@ -151,7 +151,7 @@ namespace GenericSaveForm
             {
                 _Logger.Log(dt + mtype.ToString() + "," + txt);
             }
-            if (!_hanleCrtd)
+            if (!_handleCreated)
                 return;
             try
             {
@@ -208,10 +208,10 @@ namespace GenericSaveForm
 
         protected override void Dispose(bool disposing)
         {
-            // Disposing the static _LocMessangeIn stops its queue thread for every instance of
+            // Disposing the static _LocMessangerIn stops its queue thread for every instance of
             // this control, not just this one.
             _LocMessangerMain.Dispose();
-            _LocMessangeIn.Dispose();
+            _LocMessangerIn.Dispose();
             if (disposing && (components != null))
             {
                 components.Dispose();

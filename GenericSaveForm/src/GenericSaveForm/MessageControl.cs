@@ -180,12 +180,12 @@ namespace GenericSaveForm
     public class D_Mess
     {
         public MessClass _MessClass;
-        public string Meessage;
+        public string Message;
         public LocMessanger SourceMessanger;
         public object Tag;
         public override string ToString()
         {
-            return _MessClass.ToString() + "," + Meessage + "," + SourceMessanger.Name;
+            return _MessClass.ToString() + "," + Message + "," + SourceMessanger.Name;
         }
     }
 
@@ -277,7 +277,7 @@ namespace GenericSaveForm
         {
             _Name = name;
             PostOffice.AddMessager(this);
-            _SafeQueue.QueNotEmpyEvent += new MessDel(_SafeQueue_QueNotEmpyEvent);
+            _SafeQueue.QueNotEmptyEvent += new MessDel(_SafeQueue_QueNotEmptyEvent);
         }
         public LocMessanger():this(null)
         {
@@ -292,7 +292,7 @@ namespace GenericSaveForm
         /// Runs on the SafeQueue worker thread, so MessageOut handlers must marshal to the UI
         /// thread themselves.
         /// </summary>
-        private void _SafeQueue_QueNotEmpyEvent(D_Mess dm)
+        private void _SafeQueue_QueNotEmptyEvent(D_Mess dm)
         {
             if (_MessageOut != null)
             {
@@ -307,7 +307,7 @@ namespace GenericSaveForm
         {
             D_Mess dm = new D_Mess();
             dm._MessClass = mcc;
-            dm.Meessage = mes;
+            dm.Message = mes;
             dm.SourceMessanger = this;
             SendAsync(dm);
         }
@@ -327,7 +327,7 @@ namespace GenericSaveForm
     }
 
     /// <summary>
-    /// Queue drained by its own background thread, which hands each item to QueNotEmpyEvent.
+    /// Queue drained by its own background thread, which hands each item to QueNotEmptyEvent.
     /// </summary>
     public class SafeQueue: IDisposable
     {
@@ -347,10 +347,10 @@ namespace GenericSaveForm
                 Started = true;
             }
         }
-        private MessDel _QueNotEmpyEvent;
+        private MessDel _QueNotEmptyEvent;
         private bool Stop = false;
         private bool Started = false;
-        public event MessDel QueNotEmpyEvent
+        public event MessDel QueNotEmptyEvent
         {
             add
             {
@@ -358,11 +358,11 @@ namespace GenericSaveForm
                 MessDel newValue;
                 do
                 {
-                    oldValue = _QueNotEmpyEvent;
+                    oldValue = _QueNotEmptyEvent;
                     newValue = (MessDel)Delegate.Combine(oldValue, value);
                 }
                 while (System.Threading.Interlocked.CompareExchange(
-                    ref _QueNotEmpyEvent, newValue, oldValue) != oldValue);
+                    ref _QueNotEmptyEvent, newValue, oldValue) != oldValue);
             }
             remove
             {
@@ -370,16 +370,16 @@ namespace GenericSaveForm
                 MessDel newValue;
                 do
                 {
-                    oldValue = _QueNotEmpyEvent;
+                    oldValue = _QueNotEmptyEvent;
                     newValue = (MessDel)Delegate.Remove(oldValue, value);
                 }
                 while (System.Threading.Interlocked.CompareExchange(
-                    ref _QueNotEmpyEvent, newValue, oldValue) != oldValue);
+                    ref _QueNotEmptyEvent, newValue, oldValue) != oldValue);
             }
         }
-        System.Threading.AutoResetEvent _NotEmpyEvent = new System.Threading.AutoResetEvent(false);
+        System.Threading.AutoResetEvent _NotEmptyEvent = new System.Threading.AutoResetEvent(false);
         readonly object _locker = new object();
-        readonly object _locker_0 = new object();
+        readonly object _drainLocker = new object();
         public void EnQue(D_Mess obj)
         {
             lock (_locker)
@@ -387,7 +387,7 @@ namespace GenericSaveForm
                 try
                 {
                     Q_in.Enqueue(obj);
-                    _NotEmpyEvent.Set();
+                    _NotEmptyEvent.Set();
                 }
                 catch
                 {
@@ -403,15 +403,15 @@ namespace GenericSaveForm
             {
                 try
                 {
-                    _NotEmpyEvent.WaitOne();
-                    lock(_locker_0)
+                    _NotEmptyEvent.WaitOne();
+                    lock(_drainLocker)
                     // Items are dequeued only while a handler is subscribed; with none, they
                     // wait in the queue until the next one arrives.
-                    while (Q_in.Count > 0 && _QueNotEmpyEvent != null)
+                    while (Q_in.Count > 0 && _QueNotEmptyEvent != null)
                     {
                         lock (_locker)
                             mess = Q_in.Dequeue();
-                        _QueNotEmpyEvent(mess);
+                        _QueNotEmptyEvent(mess);
                     }
                 }
                 catch
@@ -431,7 +431,7 @@ namespace GenericSaveForm
         public void Dispose()
         {
             Stop = true;
-            _NotEmpyEvent.Set();
+            _NotEmptyEvent.Set();
             System.Threading.Thread.Sleep(50);
             Q_in.Clear();
             if (fThread != null)

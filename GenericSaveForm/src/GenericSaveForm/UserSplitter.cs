@@ -394,12 +394,12 @@ namespace GenericSaveForm
             /// <summary>
             /// Kreiranje timer-a i njegovo pokretanje od nekih pocetnih vrijednosti
             /// </summary>
-            private System.Threading.Timer _Connection_timer = null;
+            private System.Threading.Timer _Timer = null;
 
             /// <summary>
             /// Inicijalizacija vremena, vrijednosti mogu da se mijenjaju !
             /// </summary>
-            private int ConnTimeOut = 50;
+            private int Delay = 50;
 
 
             /// <summary>
@@ -407,10 +407,10 @@ namespace GenericSaveForm
             /// </summary>
             protected void StopTimer()
             {
-                if (_Connection_timer == null)
+                if (_Timer == null)
                     return;
 
-                _Connection_timer.Change(Timeout.Infinite, Timeout.Infinite);
+                _Timer.Change(Timeout.Infinite, Timeout.Infinite);
             }
 
             /// <summary>
@@ -418,19 +418,19 @@ namespace GenericSaveForm
             /// </summary>
             public void Start()
             {
-                // Due time and period are both ConnTimeOut, 50 ms. The first Start creates the
+                // Due time and period are both Delay, 50 ms. The first Start creates the
                 // timer, and later calls reuse it; Change postpones a pending tick.
-                if (_Connection_timer == null)
-                    _Connection_timer = new System.Threading.Timer(new TimerCallback(OnTimer), null, ConnTimeOut, ConnTimeOut);
+                if (_Timer == null)
+                    _Timer = new System.Threading.Timer(new TimerCallback(OnTimer), null, Delay, Delay);
                 else
-                    _Connection_timer.Change(ConnTimeOut, ConnTimeOut);
+                    _Timer.Change(Delay, Delay);
             }
 
 
             public void Dispose()
             {
-                if (_Connection_timer != null)
-                    _Connection_timer.Dispose();
+                if (_Timer != null)
+                    _Timer.Dispose();
             }
 
             /// <summary>
