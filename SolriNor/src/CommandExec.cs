@@ -67,8 +67,7 @@ namespace SolriNor
 
         string SerialRemotingObject_VersionCommand ()
         {
-            string Version = Assembly.GetEntryAssembly ().GetName ().Version.ToString ();
-            return Version;
+            return Assembly.GetEntryAssembly ().GetName ().Version.ToString ();
         }
 
         object SerialRemotingObject_GetObjEvent (string Key)
@@ -76,10 +75,7 @@ namespace SolriNor
             switch (Key)
             {
                 case "SerialModuleRevision":
-                    AssemblyName Name = Assembly.GetExecutingAssembly ().GetName ();
-                    Version Ver = Name.Version;
-                    string S = Ver.ToString ();
-                    return S;
+                    return Assembly.GetExecutingAssembly ().GetName ().Version.ToString ();
                 default:
                     return null;
             }
@@ -95,8 +91,6 @@ namespace SolriNor
             MSCPLComms.ResponseType Resp = MSCPLComms.ResponseType.TIMEOUT;
             try
             {
-                Resp = MSCPLComms.ResponseType.TIMEOUT;
-
                 string codestr = ",dev:" + DevID.ToString () + ",code:" + BaseProtocol.CodeToLine (bArr);
 
                 Resp = UniverSerialPort.SendCCTalkCommand (DevID, ref bArr, TimeOut, OnlyValraraDevice);
@@ -190,8 +184,6 @@ namespace SolriNor
             {
                 _UniverSerialPort.AttachCheckSum = AttachCheckSum;
 
-                SerialModForm sf = (SerialModForm)this._control;
-
                 this.txsv_temp = txsv;
                 this._control.Invoke (new RunExecDelegate (this.RunCommand), new object[] { et, PortName });
                 txsv = this.txsv_temp;
@@ -229,8 +221,6 @@ namespace SolriNor
 
         private void _AsyncSockServer_DataRxEvent (int ClientID, byte[] Data)
         {
-            SerialModForm sf = (SerialModForm)this._control;
-
             TCP_data_struct txsv = new TCP_data_struct ();
             try
             {
@@ -357,9 +347,7 @@ namespace SolriNor
                             switch (txsv.Dao.Command)
                             {
                                 case (byte)DAQCommands.ANALOG:
-                                    int dv;
-                                    dv = 0;
-                                    DAQLib.ReadAnalog ((int)txsv.Dao.Chan, dv, ref txsv.Dao.V);
+                                    DAQLib.ReadAnalog (txsv.Dao.Chan, 0, ref txsv.Dao.V);
                                     break;
                                 case (byte)DAQCommands.DIO:
                                     DAQLib.DIO (0, txsv.Dao.dir1to8, txsv.Dao.dir8to16, ref txsv.Dao.state1to8, ref txsv.Dao.state9to16, Convert.ToBoolean (txsv.Dao.Update));
@@ -413,7 +401,7 @@ namespace SolriNor
                         bool RetStatus2 = this.UniverSerialPort.PollDevice (txsv._IntDeviceID, (ProtocolType)txsv._ProtocolType);
                         if (RetStatus2)
                         {
-                            txsv._ResponseType = 0;
+                            txsv._ResponseType = (int)ResponseType.GOOD_RESPONSE;
                         }
                         else
                         {

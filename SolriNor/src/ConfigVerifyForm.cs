@@ -439,7 +439,7 @@ namespace SolriNor
 		{
 			// Current 3 of Total 12 gives 25 on the bar. VarsCnt counts callbacks for the final
 			// status text. DoEvents lets Stop be clicked during the run.
-			double p = ((double)Current / (double)Total) * 100;
+			double p = ((double)Current / Total) * 100;
 			progressBar1.Value = (int)p;
 			if (Name != null)
 			{

@@ -79,9 +79,7 @@ namespace SolriNor
             
             // The version shown in the title comes from the calling assembly, not necessarily this
             // form's own assembly.
-            AssemblyName an = System.Reflection.Assembly.GetCallingAssembly().GetName();
-            Version ver = an.Version;
-            string ver_text = ver.ToString();              
+            string ver_text = System.Reflection.Assembly.GetCallingAssembly().GetName().Version.ToString();
             
             InitializeComponent();
             Text = "Valrara Serial Module v." + ver_text;
@@ -601,7 +599,7 @@ namespace SolriNor
             if (GetNumberOnlineDevices() == 0)
             {
                 // Image 2 marks no devices online, image 1 marks at least one.
-                CurrNotifyImageIndex = 2; ;
+                CurrNotifyImageIndex = 2;
             }
             else
             {
@@ -636,7 +634,6 @@ namespace SolriNor
                 {
                     // The end-session message is handled directly only when the OS major version
                     // is 5; on other versions it goes to base processing unchanged.
-                    long lparam = m.LParam.ToInt64();                
                     int iWinMajorVersion = Environment.OSVersion.Version.Major;
                     if (iWinMajorVersion == 5)
                     {
