@@ -400,10 +400,10 @@ namespace SolriNor
                                 }
                                 tn.Tag = val;
                                 pn.Nodes.Add(tn);
-                                // Item 0 of the device menu, Config operations, follows whichever
-                                // device node was added last, not the node the user clicks; it is
-                                // enabled only when that node uses image 3.
-                                contextMenuStrip_tree.Items[0].Enabled = (tn.ImageIndex == 3);                                
+                                // The device menu's Config operations follows whichever device
+                                // node was added last, not the node the user clicks; it is enabled
+                                // only when that node uses image 3.
+                                verifyConfigToolStripMenuItem.Enabled = (tn.ImageIndex == 3);                                
                             }
                         }
                      }
